@@ -1751,7 +1751,7 @@ namespace InstallXML
                 if (Conditions.Contains("[ARP]="))
                 {
                     string[] tempPas = Conditions.Split('=');
-                    string DesiredApp = tempPas[1].Replace("'", "");
+                    string DesiredApp = tempPas[1].Replace("'", "").Replace("\"", "");
                     DesiredApp = DesiredApp.Trim();
                     Console.WriteLine("DesiredApp = '" + DesiredApp + "'");
                     string DisplayName = "";
@@ -1830,7 +1830,7 @@ namespace InstallXML
                 {
                     string[] tempPas = Conditions.Split('>');
                     string DisplayName = "";
-                    string DesiredApp = tempPas[1].Replace("'", "");
+                    string DesiredApp = tempPas[1].Replace("'", "").Replace("\"", "");
                     DesiredApp = DesiredApp.Trim();
                     Console.WriteLine("DesiredApp = '" + DesiredApp + "'");
 
@@ -2123,6 +2123,7 @@ namespace InstallXML
                 {
                     // Create a blank Install.xml template
                     CreateBlankTemplate();
+                    Environment.Exit(0);
                 }
 
                 if (arg.ToUpper().Contains("/?"))
@@ -2139,11 +2140,11 @@ namespace InstallXML
                         if (ArgumentString.ToUpper().Contains(" APP:EXE"))
                         DisplayAppEXEHelpMenu();
                     else
-                        if (ArgumentString.ToUpper().Contains(" APP:MSI"))
-                        DisplayAppMSIHelpMenu();
-                    else
                         if (ArgumentString.ToUpper().Contains(" APP:MSIRM"))
                         DisplayAppMSIRMHelpMenu();
+                    else
+                        if (ArgumentString.ToUpper().Contains(" APP:MSI"))
+                        DisplayAppMSIHelpMenu();
                     else
                         if (ArgumentString.ToUpper().Contains(" APP:MSU"))
                         DisplayAppMSUHelpMenu();
