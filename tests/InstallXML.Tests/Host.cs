@@ -41,6 +41,13 @@ namespace InstallXML.Tests
         public static (int Code, string Output) Run(string dir, params string[] args) =>
             Exec("wine", new[] { Path.Combine(dir, "Launcher.exe") }.Concat(args).ToArray(), check: false);
 
+        // A /? screen: Console.WindowWidth needs a terminal, so Launcher runs under script(1)
+        public static string Help(string topic) =>
+            Exec("script", "-qec", $"wine {Path.Combine(Bin, "launcher", "Launcher.exe")} /? {topic}", "/dev/null").Output;
+
+        // The folder as Launcher names it: through drive Z:, in lower case
+        public static string WinPath(string dir) => ("z:" + dir).Replace('/', '\\').ToLower();
+
         // The key and its values as `reg query` lists them, or "" where the key is absent
         public static string Reg(string key)
         {

@@ -1,0 +1,94 @@
+using Xunit;
+
+namespace InstallXML.Tests
+{
+    // The rules, branches and error paths the jobs rest on
+    public class RuleTests
+    {
+        [Fact]
+        public void MsiRemovesAnOlderVersionThenSkipsTheSameOne()
+        {
+            const string code = "{4D3C2B1A-6F5E-4B8A-9D0C-1E2F3A4B5C6D}";
+            var dir = Host.Package("MsiRules", Host.Item("A1", "MSI", "new.msi"));
+            Host.Msi(dir, "old.msi", code, "MsiRules", "1.0.0");
+            Host.Msi(dir, "new.msi", code, "MsiRules", "1.2.3");
+            Host.Exec("wine", "msiexec", "/i", Path.Combine(dir, "old.msi"), "/qn");
+
+            var upgrade = Host.Run(dir);
+            Assert.Equal(0, upgrade.Code);
+            Assert.Contains("Existing Product - lower Minor Version", upgrade.Output);
+            Assert.Contains("0x1020003", Host.Reg(@"HKCR\Installer\Products\A1B2C3D4E5F6A8B4D9C0E1F2A3B4C5D6"));
+
+            var again = Host.Run(dir);
+            Assert.Equal(0, again.Code);
+            Assert.Contains("Product Already Installed", again.Output);
+            Assert.DoesNotContain("MSIExec Return Code", again.Output);
+            Assert.Contains("Product Already Installed", File.ReadAllText(Host.Mif("MsiRules")));
+        }
+
+        [Fact]
+        public void MsiFailsWhenTheMsiOrItsTransformIsAbsent()
+        {
+            var dir = Host.Package("MsiAbsent", Host.Item("A1", "MSI", "absent.msi"));
+            var noMsi = Host.Run(dir);
+            Assert.Equal(1, noMsi.Code);
+            Assert.Contains(@"absent.msi Not Present", noMsi.Output);
+
+            dir = Host.Package("MsiAbsent", Host.Item("A1", "MSI", "present.msi", @"@PATH\absent.mst"));
+            Host.Msi(dir, "present.msi", "{6E5D4C3B-2A19-4E8D-A7C6-B5A4F3E2D1C0}", "Msi Absent App", "1.0.0");
+            var noMst = Host.Run(dir);
+            Assert.Equal(1, noMst.Code);
+            Assert.Contains(@"absent.mst Not Present", noMst.Output);
+        }
+
+        [Fact]
+        public void AFailedItemStopsTheRunWithItsCode()
+        {
+            var dir = Host.Package("FailRules", Host.Item("F1", "EXE", "fail.cmd", "", "0") + Host.Item("F2", "CMD", "after.cmd"));
+            File.WriteAllText(Path.Combine(dir, "fail.cmd"), "exit /b 3\r\n");
+            File.WriteAllText(Path.Combine(dir, "after.cmd"), "echo ran> after.txt\r\n");
+
+            var run = Host.Run(dir);
+            Assert.Equal(3, run.Code);
+            Assert.Contains("Processing ignored due to previous item failure", run.Output);
+            Assert.False(File.Exists(Path.Combine(dir, "after.txt")));
+            Assert.Contains("VALUE = \"FAIL\"", File.ReadAllText(Host.Mif("FailRules")));
+            var log = File.ReadAllText(Host.Log("FailRules.log"));
+            Assert.Matches("<!\\[LOG\\[.*F1 Invalid Exit Code Received = 3.*\\]LOG\\]!><time=\"[0-9:.+-]+\" date=\"[0-9-]+\" component=\"Launcher.exe\"", log);
+            Assert.False(File.Exists(Host.Log("FailRules.sig")));
+        }
+
+        [Fact]
+        public void ConditionsChooseTheItemsAndVariablesAreReplaced()
+        {
+            var dir = Host.Package("CondRules",
+                Host.Item("A1", "MSI", "cond.msi") +
+                Host.Item("E1", "EXE", "ok.cmd", "eq-true", "0", "x=x") +
+                Host.Item("E2", "EXE", "ok.cmd", "eq-false", "0", "x=y") +
+                Host.Item("E3", "EXE", "ok.cmd", "ne-true", "0", "x<>y") +
+                Host.Item("E4", "EXE", "ok.cmd", "ne-false", "0", "x<>x") +
+                Host.Item("E5", "EXE", "ok.cmd", "arp-true", "0", "[ARP]='Cond Rules App'") +
+                Host.Item("E6", "EXE", "ok.cmd", "arp-false", "0", "[ARP]<>'Cond Rules App'") +
+                Host.Item("E7", "EXE", "ok.cmd", @"@PATH @PCNAME 'a b' \'c\'", "0"));
+            Host.Msi(dir, "cond.msi", "{2F1E0D9C-8B7A-4C6D-9E5F-4A3B2C1D0E9F}", "Cond Rules App", "1.0.0");
+            File.WriteAllText(Path.Combine(dir, "ok.cmd"), "exit /b 0\r\n");
+
+            var run = Host.Run(dir);
+            Assert.Equal(0, run.Code);
+            foreach (var ran in new[] { "eq-true", "ne-true", "arp-true" })
+                Assert.Contains("ARGS = " + ran, run.Output);
+            foreach (var skipped in new[] { "eq-false", "ne-false", "arp-false" })
+                Assert.DoesNotContain("ARGS = " + skipped, run.Output);
+            var pcName = System.Text.RegularExpressions.Regex.Escape(Host.WinPath(dir));
+            Assert.Matches("ARGS = " + pcName + " [^@ ]+ \"a b\" 'c'", run.Output);
+        }
+
+        [Fact]
+        public void WithoutInstallXmlItSaysSoAndEnds()
+        {
+            var run = Host.Run(Host.Package("NoXml", null));
+            Assert.Equal(0, run.Code);
+            Assert.Contains("Install.xml\" does not exist", run.Output);
+        }
+    }
+}
