@@ -11,8 +11,20 @@ namespace InstallXML.Tests
     static class Host
     {
         public static readonly string Bin = AppContext.BaseDirectory;
-        public static readonly string WinDir = Path.Combine(Environment.GetEnvironmentVariable("WINEPREFIX")
-            ?? Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".wine"), "drive_c", "windows");
+        public static readonly string WinDir = Path.Combine(NewPrefix(), "drive_c", "windows");
+
+        // Each test run gets a new Wine prefix, so that what a case finds installed was installed by the run
+        static string NewPrefix()
+        {
+            var prefix = Path.Combine(Path.GetTempPath(), "launcher-tests", "wine");
+            if (Directory.Exists(prefix))
+                Directory.Delete(prefix, true);
+            Environment.SetEnvironmentVariable("WINEPREFIX", prefix);
+            Exec("wineboot", "-i");
+            // Every 64-bit Windows has this key; a new Wine prefix does not
+            Exec("wine", "reg", "add", @"HKLM\Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall", "/f");
+            return prefix;
+        }
 
         // A fresh package folder (a hard-linked copy of the published Launcher) with its Install.xml
         public static string Package(string name, string install, string remove = "", string dir = null)
