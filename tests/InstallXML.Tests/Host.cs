@@ -34,8 +34,6 @@ namespace InstallXML.Tests
                 Directory.Delete(dir, true);
             Directory.CreateDirectory(Path.GetDirectoryName(dir));
             Exec("cp", "-al", Path.Combine(Bin, "launcher"), dir);
-            foreach (var old in new[] { Mif(name), Log(name + ".log"), Log(name + ".sig") })
-                File.Delete(old);
             if (install != null)
                 File.WriteAllText(Path.Combine(dir, "Install.xml"),
                     $"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<Package Name=\"{name}\">\n<Install>{install}</Install>\n<Remove>{remove}</Remove>\n</Package>\n");
