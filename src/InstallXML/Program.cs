@@ -70,6 +70,8 @@ namespace InstallXML
             string cpuArch = System.Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
             commandline = commandline.Replace("@CPUArch", cpuArch);
 
+            commandline = commandline.Replace("@OSYSTEM", determineOS());
+
             // Handles prevents effective escaping the escaping of quotes.  EG \\'  
             commandline = commandline.Replace(@"\\'", "^%#ESCQUOTE#%^");
             commandline = commandline.Replace(@"\'", "^%#SINGLEQUOTE#%^");
@@ -221,6 +223,12 @@ namespace InstallXML
 
             }
 
+            // A named file that is not found counts as absent
+            if (ExeFullPath.Length == 0 & Filename.Length > 0)
+            {
+                ExeFullPath = path + '\\' + Filename;
+            }
+
             Console.WriteLine("  ExeFullFath = " + ExeFullPath);
             return ExeFullPath;
         }
@@ -279,6 +287,7 @@ namespace InstallXML
             // Installer not valid
             else
             {
+                ReturnCode = 1;
                 return "FAIL";
             }
         }

@@ -27,18 +27,23 @@ namespace InstallXML.Tests
         }
 
         [Fact]
-        public void MsiFailsWhenTheMsiOrItsTransformIsAbsent()
+        public void AnItemFailsWhenAFileItNamesIsAbsent()
         {
             var dir = Host.Package("MsiAbsent", Host.Item("A1", "MSI", "absent.msi"));
             var noMsi = Host.Run(dir);
             Assert.Equal(1, noMsi.Code);
             Assert.Contains(@"absent.msi Not Present", noMsi.Output);
 
-            dir = Host.Package("MsiAbsent", Host.Item("A1", "MSI", "present.msi", @"@PATH\absent.mst"));
+            dir = Host.Package("MsiAbsent", Host.Item("A1", "MSI", "present.msi", "absent.mst"));
             Host.Msi(dir, "present.msi", "{6E5D4C3B-2A19-4E8D-A7C6-B5A4F3E2D1C0}", "Msi Absent App", "1.0.0");
             var noMst = Host.Run(dir);
             Assert.Equal(1, noMst.Code);
             Assert.Contains(@"absent.mst Not Present", noMst.Output);
+
+            dir = Host.Package("MsiAbsent", Host.Item("E1", "EXE", "gone.exe"));
+            var noExe = Host.Run(dir);
+            Assert.Equal(1, noExe.Code);
+            Assert.DoesNotContain("EXE: ", noExe.Output);
         }
 
         [Fact]
@@ -69,7 +74,7 @@ namespace InstallXML.Tests
                 Host.Item("E4", "EXE", "ok.cmd", "ne-false", "0", "x<>x") +
                 Host.Item("E5", "EXE", "ok.cmd", "arp-true", "0", "[ARP]='Cond Rules App'") +
                 Host.Item("E6", "EXE", "ok.cmd", "arp-false", "0", "[ARP]<>'Cond Rules App'") +
-                Host.Item("E7", "EXE", "ok.cmd", @"@PATH @PCNAME 'a b' \'c\'", "0"));
+                Host.Item("E7", "EXE", "ok.cmd", @"@PATH @PCNAME [@OSYSTEM] 'a b' \'c\'", "0"));
             Host.Msi(dir, "cond.msi", "{2F1E0D9C-8B7A-4C6D-9E5F-4A3B2C1D0E9F}", "Cond Rules App", "1.0.0");
             File.WriteAllText(Path.Combine(dir, "ok.cmd"), "exit /b 0\r\n");
 
@@ -80,7 +85,7 @@ namespace InstallXML.Tests
             foreach (var skipped in new[] { "eq-false", "ne-false", "arp-false" })
                 Assert.DoesNotContain("ARGS = " + skipped, run.Output);
             var pcName = System.Text.RegularExpressions.Regex.Escape(Host.WinPath(dir));
-            Assert.Matches("ARGS = " + pcName + " [^@ ]+ \"a b\" 'c'", run.Output);
+            Assert.Matches("ARGS = " + pcName + " [^@ ]+ \\[[^@]*] \"a b\" 'c'", run.Output);
         }
 
         [Fact]
