@@ -167,8 +167,18 @@ namespace InstallXML
                         case 6:
                             if (osInfo.Version.Minor == 0)
                                 return "Windows Vista";
-                            else
+                            else if (osInfo.Version.Minor == 1)
                                 return "Windows 7";
+                            else if (osInfo.Version.Minor == 2)
+                                return "Windows 8";
+                            else
+                                return "Windows 8.1";
+
+                        case 10:
+                            if (osInfo.Version.Build < 22000)
+                                return "Windows 10";
+                            else
+                                return "Windows 11";
                     }
                     break;
             }

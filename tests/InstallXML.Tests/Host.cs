@@ -23,6 +23,8 @@ namespace InstallXML.Tests
             Exec("wineboot", "-i");
             // Every 64-bit Windows has this key; a new Wine prefix does not
             Exec("wine", "reg", "add", @"HKLM\Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall", "/f");
+            // A new prefix reports Windows 7; Launcher sees Windows 10, as a current client does
+            Exec("wine", "reg", "add", @"HKCU\Software\Wine\AppDefaults\Launcher.exe", "/v", "Version", "/d", "win10", "/f");
             return prefix;
         }
 

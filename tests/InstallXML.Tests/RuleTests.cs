@@ -85,7 +85,7 @@ namespace InstallXML.Tests
             foreach (var skipped in new[] { "eq-false", "ne-false", "arp-false" })
                 Assert.DoesNotContain("ARGS = " + skipped, run.Output);
             var pcName = System.Text.RegularExpressions.Regex.Escape(Host.WinPath(dir));
-            Assert.Matches("ARGS = " + pcName + " [^@ ]+ \\[[^@]*] \"a b\" 'c'", run.Output);
+            Assert.Matches("ARGS = " + pcName + " [^@ ]+ \\[Windows 10] \"a b\" 'c'", run.Output);
         }
 
         [Fact]
