@@ -349,7 +349,7 @@ namespace InstallXML
                         Console.WriteLine("Existing Product - lower Major Version");
                         RunMSIRemoval(MSIPackageCode, ProductNameInstalled, iName);
                     }
-                    else
+                    else if (regversion[0] == Convert.ToInt32(VersionParts[0]))
                     {
                         // Installed Minor version is Older
                         if (regversion[1] < Convert.ToInt32(VersionParts[1]))
@@ -357,7 +357,7 @@ namespace InstallXML
                             Console.WriteLine("Existing Product - lower Minor Version");
                             RunMSIRemoval(MSIPackageCode, ProductNameInstalled, iName);
                         }
-                        else
+                        else if (regversion[1] == Convert.ToInt32(VersionParts[1]))
                             // Installed Micro version is Older
                             if (regversion[2] < Convert.ToInt32(VersionParts[2]))
                             {
@@ -2012,8 +2012,8 @@ namespace InstallXML
             int IntVersion = (Convert.ToInt32(stringversion));
             string HexVersion = IntVersion.ToString("X");
 
-            // Sometimes the integer version will drop leading 0 which breaks our parsing of this section by 1 character
-            if (HexVersion.Length == 7)
+            // Sometimes the integer version will drop leading 0s which breaks our parsing of this section
+            while (HexVersion.Length < 8)
             {
                 HexVersion = "0" + HexVersion;
             }

@@ -24,6 +24,23 @@ namespace InstallXML.Tests
             Assert.Contains("Product Already Installed", again.Output);
             Assert.DoesNotContain("MSIExec Return Code", again.Output);
             Assert.Contains("Product Already Installed", File.ReadAllText(Host.Mif("MsiRules")));
+
+            // A newer major version stays installed, though its minor version is lower
+            dir = Host.Package("MsiRules", Host.Item("A1", "MSI", "older.msi"));
+            Host.Msi(dir, "older.msi", code, "MsiRules", "0.5.0");
+            var older = Host.Run(dir);
+            Assert.DoesNotContain("Existing Product - lower", older.Output);
+            Assert.Contains("0x1020003", Host.Reg(@"HKCR\Installer\Products\A1B2C3D4E5F6A8B4D9C0E1F2A3B4C5D6"));
+
+            // An installed 0.x version is read from the registry as well
+            const string zero = "{9C8B7A6D-5E4F-4D3C-8B2A-1F0E9D8C7B6A}";
+            dir = Host.Package("MsiRules", Host.Item("A1", "MSI", "zero2.msi"));
+            Host.Msi(dir, "zero1.msi", zero, "MsiRules Zero", "0.1.0");
+            Host.Msi(dir, "zero2.msi", zero, "MsiRules Zero", "0.2.0");
+            Host.Exec("wine", "msiexec", "/i", Path.Combine(dir, "zero1.msi"), "/qn");
+            var fromZero = Host.Run(dir);
+            Assert.Equal(0, fromZero.Code);
+            Assert.Contains("Existing Product - lower Minor Version", fromZero.Output);
         }
 
         [Fact]
