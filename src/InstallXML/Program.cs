@@ -643,6 +643,12 @@ namespace InstallXML
 
             Process process = Process.Start(startinfo);
             process.WaitForExit();
+            ReturnCode = process.ExitCode;
+            if (ReturnCode != 0)
+            {
+                LogError(iName + " Install Failed Return Code = " + ReturnCode, "INFORMATION", 3);
+                return "FAIL";
+            }
 
             LogError(iName  + " Install Success /ADD package:" + varPackageName + " /manifest " + path + @"\" + AppVManifest + " /overrideurl " + path + @"\" + SftFile + " /GLOBAL", "INFORMATION", 3);
             return "SUCCESS";
@@ -668,6 +674,12 @@ namespace InstallXML
 
             process = Process.Start(startinfo);
             process.WaitForExit();
+            ReturnCode = process.ExitCode;
+            if (ReturnCode != 0)
+            {
+                LogError(iName + " Removal Failed Return Code = " + ReturnCode, "INFORMATION", 3);
+                return "FAIL";
+            }
 
 
             LogError(iName + " Removal Success /UNPUBLISH package:" + varPackageName, "INFORMATION", 3);

@@ -109,12 +109,19 @@ db.commit()", Path.Combine(dir, "fix.msp"), code);
         public void AppVAddsThenRemovesThroughSftmime()
         {
             var dir = Host.Package("AppvJob", Host.Item("V1", "APPV", "app.osd", "app.sft") + Host.Item("V2", "APPVRM", ""));
+            File.WriteAllText(Path.Combine(dir, "app.osd"), "<SOFTPKG NAME=\"AppvJob\"/>");
 
             var run = Host.Run(dir);
             Assert.Equal(0, run.Code);
             Assert.Contains($@"sftmime /ADD package:AppvJob /manifest {Host.WinPath(dir)}\app.osd /overrideurl {Host.WinPath(dir)}\app.sft /GLOBAL", run.Output);
             Assert.Contains("sftmime /UNPUBLISH package:AppvJob", run.Output);
             Assert.Contains("sftmime /DELETE package:AppvJob", run.Output);
+
+            // sftmime fails on a manifest the package lacks: the item fails with its code
+            File.Delete(Path.Combine(dir, "app.osd"));
+            var missing = Host.Run(dir);
+            Assert.Equal(2, missing.Code);
+            Assert.DoesNotContain("sftmime /UNPUBLISH", missing.Output);
         }
 
         [Fact]
