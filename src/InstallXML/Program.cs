@@ -1414,7 +1414,10 @@ namespace InstallXML
                             System.IO.File.Delete(System.Environment.ExpandEnvironmentVariables("%WinDir%") + @"\Logs\" + PackageName + "_MSIEXEC.log");
                             System.IO.File.Delete(System.Environment.ExpandEnvironmentVariables("%WinDir%") + @"\Logs\" + PackageName + "_MSU.log");
                             System.IO.File.Delete(System.Environment.ExpandEnvironmentVariables("%WinDir%") + @"\Logs\" + PackageName + ".log");
-                            System.IO.File.WriteAllText(System.Environment.ExpandEnvironmentVariables("%WinDir%") + @"\Logs\" + PackageName + @".sig", Environment.UserName + " " + System.DateTime.Today);
+                            if (varMODE == "Install")
+                                System.IO.File.WriteAllText(System.Environment.ExpandEnvironmentVariables("%WinDir%") + @"\Logs\" + PackageName + @".sig", Environment.UserName + " " + System.DateTime.Today);
+                            else
+                                System.IO.File.Delete(System.Environment.ExpandEnvironmentVariables("%WinDir%") + @"\Logs\" + PackageName + @".sig");
                         }
                         else
                         {

@@ -26,6 +26,7 @@ namespace InstallXML.Tests
             Assert.Equal(0, remove.Code);
             Assert.Equal("", Host.Reg(@"HKLM\Software\Microsoft\Windows\CurrentVersion\Uninstall\" + code));
             Assert.Contains("Successful Removal", File.ReadAllText(Host.Mif("MsiJob")));
+            Assert.False(File.Exists(Host.Log("MsiJob.sig")));
         }
 
         // A package whose one item runs a script: Launcher exits 0 and the MIF says SUCCESS
