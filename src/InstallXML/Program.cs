@@ -959,7 +959,7 @@ namespace InstallXML
         public static bool VerifyPackageAllowed(string PackageName)
         {
             Console.WriteLine("Package Validity Testing");
-            SqlConnection myConnection = new SqlConnection(@"user id=launcher;password=PASSWORD_PLACEHOLDER;server=sqlhost.example\SqlExpress;Trusted_Connection=no;database=WindowsApplications; connection timeout=30");
+            SqlConnection myConnection = new SqlConnection(Convert.ToString(Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Launcher", "ConnectionString", "")));
             try
             {
                 myConnection.Open();
