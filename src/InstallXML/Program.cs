@@ -298,6 +298,7 @@ namespace InstallXML
             else
             {
                 ReturnCode = 1;
+                CreateStatusMIF(varPackageName, "FAIL", "Failed Install " + varEXEfile, iName);
                 return "FAIL";
             }
         }
@@ -315,6 +316,7 @@ namespace InstallXML
             {
                 Console.WriteLine("MSI File " + MSIFullPath + " Not Present");
                 ReturnCode = 1;
+                CreateStatusMIF(varPackageName, "FAIL", "ErrorCode: " + ReturnCode, iName);
                 return "FAIL";
             }
 
@@ -323,6 +325,7 @@ namespace InstallXML
             {
                 Console.WriteLine("MST File " + MSTFullPath + " Not Present");
                 ReturnCode = 1;
+                CreateStatusMIF(varPackageName, "FAIL", "ErrorCode: " + ReturnCode, iName);
                 return "FAIL";
             }
 
@@ -580,6 +583,7 @@ namespace InstallXML
             }
 
             LogError(iName + " Install Failed Return Code = " + ReturnCode, "INFORMATION", 3);
+            CreateStatusMIF(PackageName, "FAIL", "ErrorCode: " + ReturnCode, iName);
             return "FAIL";
         }
         public static string RunMSP(string varMSPFile, string iName)
@@ -629,6 +633,7 @@ namespace InstallXML
             Console.WriteLine("  Return Fail " + process.ExitCode);
 
             LogError(iName + " Install Failed Return Code = " + ReturnCode, "INFORMATION", 3);
+            CreateStatusMIF(PackageName, "FAIL", "ErrorCode: " + ReturnCode, iName);
             return "FAIL";
         }
         public static string RunAppV(string AppVManifest, string SftFile, string varPackageName, string iName)
@@ -647,6 +652,7 @@ namespace InstallXML
             if (ReturnCode != 0)
             {
                 LogError(iName + " Install Failed Return Code = " + ReturnCode, "INFORMATION", 3);
+                CreateStatusMIF(varPackageName, "FAIL", "ErrorCode: " + ReturnCode, iName);
                 return "FAIL";
             }
 
@@ -678,6 +684,7 @@ namespace InstallXML
             if (ReturnCode != 0)
             {
                 LogError(iName + " Removal Failed Return Code = " + ReturnCode, "INFORMATION", 3);
+                CreateStatusMIF(varPackageName, "FAIL", "ErrorCode: " + ReturnCode, iName);
                 return "FAIL";
             }
 
@@ -767,6 +774,7 @@ namespace InstallXML
             // Failure 
 
             Console.WriteLine("{0}", "Error " + process.ExitCode);
+            CreateStatusMIF(varPackageName, "FAIL", "ErrorCode: " + ReturnCode, iName);
             return "FAIL";
         }
         public static string RunVBS(string varVBSFile, string varSwitch, string iArgs2, string varPackageName, string iName)
@@ -843,6 +851,7 @@ namespace InstallXML
             
             Console.WriteLine("{0}", "Error - Exit Code: " + process.ExitCode);
             LogError(iName + " Install Failed Return Code = " + ReturnCode, "INFORMATION", 3);
+            CreateStatusMIF(varPackageName, "FAIL", "ErrorCode: " + ReturnCode, iName);
             return "FAIL";
         }
        
@@ -874,6 +883,7 @@ namespace InstallXML
 
             LogError(iName + "Powershell Install Failure Return Code = " + ReturnCode, "ERROR", 3); 
             LogError(iName + " Install Failed Return Code = " + ReturnCode, "INFORMATION", 3);   
+            CreateStatusMIF(varPackageName, "FAIL", "ErrorCode: " + ReturnCode, iName);
             return "FAIL";
         }
 

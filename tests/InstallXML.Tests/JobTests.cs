@@ -122,6 +122,7 @@ db.commit()", Path.Combine(dir, "fix.msp"), code);
             File.Delete(Path.Combine(dir, "app.osd"));
             var missing = Host.Run(dir);
             Assert.Equal(2, missing.Code);
+            Assert.Contains("VALUE = \"FAIL\"", File.ReadAllText(Host.Mif("AppvJob")));
             Assert.DoesNotContain("sftmime /UNPUBLISH", missing.Output);
         }
 

@@ -50,6 +50,7 @@ namespace InstallXML.Tests
             var noMsi = Host.Run(dir);
             Assert.Equal(1, noMsi.Code);
             Assert.Contains(@"absent.msi Not Present", noMsi.Output);
+            Assert.Contains("VALUE = \"FAIL\"", File.ReadAllText(Host.Mif("MsiAbsent")));
 
             dir = Host.Package("MsiAbsent", Host.Item("A1", "MSI", "present.msi", "absent.mst"));
             Host.Msi(dir, "present.msi", "{6E5D4C3B-2A19-4E8D-A7C6-B5A4F3E2D1C0}", "Msi Absent App", "1.0.0");
@@ -78,6 +79,13 @@ namespace InstallXML.Tests
             var log = File.ReadAllText(Host.Log("FailRules.log"));
             Assert.Matches("<!\\[LOG\\[.*F1 Invalid Exit Code Received = 3.*\\]LOG\\]!><time=\"[0-9:.+-]+\" date=\"[0-9-]+\" component=\"Launcher.exe\"", log);
             Assert.False(File.Exists(Host.Log("FailRules.sig")));
+
+            // A failing script after a successful one leaves a FAIL MIF
+            dir = Host.Package("FailRules", Host.Item("C1", "CMD", "after.cmd") + Host.Item("C2", "CMD", "fail.cmd"));
+            File.WriteAllText(Path.Combine(dir, "fail.cmd"), "exit /b 3\r\n");
+            File.WriteAllText(Path.Combine(dir, "after.cmd"), "echo ran> after.txt\r\n");
+            Assert.Equal(3, Host.Run(dir).Code);
+            Assert.Contains("VALUE = \"FAIL\"", File.ReadAllText(Host.Mif("FailRules")));
         }
 
         [Fact]
