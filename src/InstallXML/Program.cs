@@ -38,8 +38,7 @@ namespace InstallXML
             WindowsIdentity winIdent = WindowsIdentity.GetCurrent();
             string userName = winIdent.Name;
 
-            string fullName = userName;
-            string[] names = fullName.Split('\\');
+            string[] names = userName.Split('\\');
             string Domain = names[0];
             commandline = commandline.Replace("@USERDOMAIN", Domain);
 
@@ -331,10 +330,9 @@ namespace InstallXML
 
             string MSIPackageCode = MSIGetProductCode(varMSIFile);
             string MSIVersion = MSIGetProductVersion(varMSIFile);
-            string OtherMSIVersion = MSIGetProductVersion(varMSIFile);
 
             // Ensure older versions of a product are not already installed
-            string[] VersionParts = OtherMSIVersion.Split('.');
+            string[] VersionParts = MSIVersion.Split('.');
 
             // Attempt to Open the Registry Key for the Product GUID
             RegistryKey RegKey = Registry.ClassesRoot.OpenSubKey(@"Installer\Products\" + packguid(MSIPackageCode));
@@ -395,8 +393,6 @@ namespace InstallXML
                 Console.WriteLine("Existing Product Not Found");
             }
 
-
-            string varPackageCode =  MSIGetProductCode(varMSIFile);
 
             if (NeedsInstall == true)
             {
@@ -1225,8 +1221,7 @@ namespace InstallXML
                 XmlNode root = doc.DocumentElement;
 
                 // Retrieve the information from the current item (e.g. name)  
-                string installStr = root.Attributes["Name"].Value;
-                PackageName = installStr;
+                PackageName = root.Attributes["Name"].Value;
 
                 logFileName = System.Environment.ExpandEnvironmentVariables("%WinDir%") + @"\Logs\" + PackageName + ".log";
 
