@@ -908,13 +908,13 @@ namespace InstallXML
             XmlNode root = doc.DocumentElement;
 
             // retrieve all the information from the root element  
-            XmlNodeList window = root.ChildNodes;
-            for (int j = 0; j < window.Count; j++)
+            XmlNodeList sections = root.ChildNodes;
+            for (int j = 0; j < sections.Count; j++)
             {
                 // Retrieve the information from the current item (e.g. name)  
-                if (window[j].Name == "Contents")
+                if (sections[j].Name == "Contents")
                 {
-                    XmlNodeList ItemNodes = window[j].ChildNodes;
+                    XmlNodeList ItemNodes = sections[j].ChildNodes;
                     for (int k = 0; k < ItemNodes.Count; k++)
                         if (ItemNodes[k].Name == "File")
                         {
@@ -1226,13 +1226,13 @@ namespace InstallXML
                 logFileName = System.Environment.ExpandEnvironmentVariables("%WinDir%") + @"\Logs\" + PackageName + ".log";
 
                 // retrieve all the information from the root element  
-                XmlNodeList window = root.ChildNodes;
-                for (int j = 0; j < window.Count; j++)
+                XmlNodeList sections = root.ChildNodes;
+                for (int j = 0; j < sections.Count; j++)
                 {
                     // Retrieve the information from the current item (e.g. name)  
-                    if (window[j].Name.ToUpper() == varMODE.ToUpper())
+                    if (sections[j].Name.ToUpper() == varMODE.ToUpper())
                     {
-                        XmlNodeList NodeItems = window[j].ChildNodes;
+                        XmlNodeList NodeItems = sections[j].ChildNodes;
                         for (int k = 0; k < NodeItems.Count; k++)
                         {
                             if (Error == false)
