@@ -1727,7 +1727,7 @@ namespace InstallXML
 
             writer.Close();
         }
-        public static void LogError(string varEvent, string varType, int ErrorCode)
+        public static void LogError(string varEvent, string varType, int EventID)
         {
 
             if (!EventLog.SourceExists("Launcher"))
@@ -1751,19 +1751,19 @@ namespace InstallXML
                         // Logical Error
                         case "ERROR":
 
-                            EventLog.WriteEntry("Launcher", varEvent, EventLogEntryType.Error, ErrorCode);
+                            EventLog.WriteEntry("Launcher", varEvent, EventLogEntryType.Error, EventID);
                             Log(TraceFormat(today + " ***   " + iName + varEvent + " Return Code = " + ReturnCode, "3", "0", "Launcher.exe"), w);
                             break;
 
                         // Warning
                         case "WARNING":
-                            EventLog.WriteEntry("Launcher", varEvent, EventLogEntryType.Warning, ErrorCode);
+                            EventLog.WriteEntry("Launcher", varEvent, EventLogEntryType.Warning, EventID);
                             Log(TraceFormat(today + " ***   " + iName + varEvent + " Return Code = " + ReturnCode, "2", "0", "Launcher.exe"), w);
                             break;
 
                         // All Other
                         default:
-                            EventLog.WriteEntry("Launcher", varEvent, EventLogEntryType.Information, ErrorCode);
+                            EventLog.WriteEntry("Launcher", varEvent, EventLogEntryType.Information, EventID);
                             Log(TraceFormat(today + " ***   " + iName + varEvent, "1", "0", "Launcher.exe"), w);
                             break;
 
