@@ -2106,7 +2106,7 @@ namespace InstallXML
 
 
 
-            string formattedDate = "<![LOG[" + Text + "]LOG]!><" +
+            string formattedLine = "<![LOG[" + Text + "]LOG]!><" +
 
                @"time=""" + t1.Hour + ":" + t1.Minute + ":" + t1.Second + "." + Milli + "+" + tz.TotalMinutes + @""" " +
 
@@ -2122,7 +2122,7 @@ namespace InstallXML
 
                @"file=""" + Component + @""">";
 
-            return formattedDate;
+            return formattedLine;
 
         }
 
