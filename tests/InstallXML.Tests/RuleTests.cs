@@ -9,12 +9,7 @@ namespace InstallXML.Tests
         public void MsiRemovesAnOlderVersionThenSkipsTheSameOne()
         {
             const string code = "{4D3C2B1A-6F5E-4B8A-9D0C-1E2F3A4B5C6D}";
-            var dir = Host.Package("MsiRules", Host.Item("A1", "MSI", "new.msi"));
-            Host.Msi(dir, "old.msi", code, "MsiRules", "1.0.0");
-            Host.Msi(dir, "new.msi", code, "MsiRules", "1.2.3");
-            Host.Exec("wine", "msiexec", "/i", Path.Combine(dir, "old.msi"), "/qn");
-
-            var upgrade = Host.Run(dir);
+            var (dir, upgrade) = Upgrade(code, "MsiRules", "1.0.0", "1.2.3");
             Assert.Equal(0, upgrade.Code);
             Assert.Contains("Existing Product - lower Minor Version", upgrade.Output);
             Assert.Contains("0x1020003", Host.Reg(@"HKCR\Installer\Products\A1B2C3D4E5F6A8B4D9C0E1F2A3B4C5D6"));
@@ -33,14 +28,19 @@ namespace InstallXML.Tests
             Assert.Contains("0x1020003", Host.Reg(@"HKCR\Installer\Products\A1B2C3D4E5F6A8B4D9C0E1F2A3B4C5D6"));
 
             // An installed 0.x version is read from the registry as well
-            const string zero = "{9C8B7A6D-5E4F-4D3C-8B2A-1F0E9D8C7B6A}";
-            dir = Host.Package("MsiRules", Host.Item("A1", "MSI", "zero2.msi"));
-            Host.Msi(dir, "zero1.msi", zero, "MsiRules Zero", "0.1.0");
-            Host.Msi(dir, "zero2.msi", zero, "MsiRules Zero", "0.2.0");
-            Host.Exec("wine", "msiexec", "/i", Path.Combine(dir, "zero1.msi"), "/qn");
-            var fromZero = Host.Run(dir);
+            var (_, fromZero) = Upgrade("{9C8B7A6D-5E4F-4D3C-8B2A-1F0E9D8C7B6A}", "MsiRules Zero", "0.1.0", "0.2.0");
             Assert.Equal(0, fromZero.Code);
             Assert.Contains("Existing Product - lower Minor Version", fromZero.Output);
+        }
+
+        // A package of the newer version, run where msiexec has installed the older one
+        static (string Dir, (int Code, string Output) Run) Upgrade(string code, string product, string from, string to)
+        {
+            var dir = Host.Package("MsiRules", Host.Item("A1", "MSI", "new.msi"));
+            Host.Msi(dir, "old.msi", code, product, from);
+            Host.Msi(dir, "new.msi", code, product, to);
+            Host.Exec("wine", "msiexec", "/i", Path.Combine(dir, "old.msi"), "/qn");
+            return (dir, Host.Run(dir));
         }
 
         [Fact]
